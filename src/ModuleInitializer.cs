@@ -13,6 +13,7 @@ namespace Garranix.Tools
     /// <summary>
     /// Initializes the module.
     /// </summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
     public static void Run()
     {
       // Registered once so that later assembly loads that fail on disk fall back to embedded
