@@ -62,13 +62,14 @@ namespace Garranix.Classes
         /// <returns>True when DISM succeeded or nothing was disabled.</returns>
         public static bool InstallFeatures(IEnumerable<string> features, out bool bRestart)
         {
-            string sArguments = "/Online /Enable-Feature";
-            foreach (WindowsFeature feature in FindDisabledFeatures(features))
-                sArguments += " /FeatureName:" + feature.Name;
-
+            List<WindowsFeature> disabled = FindDisabledFeatures(features);
             int nExitCode = 0;
-            if (sArguments.Contains("/FeatureName:"))
+            if (disabled.Count > 0)
             {
+                string sArguments = "/Online /Enable-Feature";
+                foreach (WindowsFeature feature in disabled)
+                    sArguments += " /FeatureName:" + feature.Name;
+
                 List<string> lines;
                 nExitCode = RunDism(sArguments + " /All /NoRestart", out lines);
                 foreach (string sLine in lines)
