@@ -94,6 +94,8 @@ namespace Garranix.Tools
                     // means none are.
                     bool bMissing = AreFeaturesMissing(_features);
                     Environment.ExitCode = bMissing ? 1 : 0;
+                    TheLog.WriteLine("Exiting with code: " + Environment.ExitCode);
+                    return;
                 }
 
                 // Log out the features that will be installed

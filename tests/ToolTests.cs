@@ -63,12 +63,14 @@ namespace Garranix.Tools.Tests
         }
 
         [Fact]
-        public void TestRunWithMissingFeaturesGives1AndLogsDetails()
+        public void TestRunWithMissingFeaturesGives1InstallsNothingAndLogsDetails()
         {
             string sLogFile = Path.Combine(_sToolFolder, "Garranix.Tools.log");
             File.Delete(sLogFile);
-            Assert.Equal(1, RunTool(WriteState("IIS-ASP | Disabled with Payload Removed\n"), "/test"));
-            Assert.Contains("[IIS-ASP, IIS-ASP | Disabled with Payload Removed]", File.ReadAllText(sLogFile));
+            string sStateFile = WriteState("IIS-ASP | Disabled\n");
+            Assert.Equal(1, RunTool(sStateFile, "/test"));
+            Assert.Equal("IIS-ASP | Disabled\n", File.ReadAllText(sStateFile));
+            Assert.Contains("[IIS-ASP, IIS-ASP | Disabled]", File.ReadAllText(sLogFile));
         }
 
         [Fact]
