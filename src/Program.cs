@@ -113,12 +113,15 @@ namespace Garranix.Tools
                 }
                 else if (!b)
                 {
-                    // A failure with no restart pending sets no code here, so whatever code was
-                    // already set stays in place.
                     if (bRestart)
                     {
                         // The install failed and a restart is pending.
                         Environment.ExitCode = 3011;
+                    }
+                    else
+                    {
+                        // The install failed with no restart pending.
+                        Environment.ExitCode = 1;
                     }
                 }
                 else

@@ -57,9 +57,10 @@ namespace Garranix.Tools.Tests
         }
 
         [Fact]
-        public void FailureWithRestartPendingGives3011()
+        public void FailureGives3011WithRestartPendingElse1()
         {
             Assert.Equal(3011, RunTool(WriteState("IIS-ASP | Disabled | Restart\nIIS-WebDAV | Disabled with Payload Removed\n")));
+            Assert.Equal(1, RunTool(WriteState("IIS-WebDAV | Disabled with Payload Removed\n")));
         }
 
         [Fact]
