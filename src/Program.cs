@@ -171,10 +171,10 @@ namespace Garranix.Tools
             TheLog.WriteLine("Retreiving necessary windows features");
             TheLog.WriteLine("------------------------------------");
             // Only the requested features that the manager finds are logged here.
-            List<WindowsFeature> psFeatures = TORLADORFeatureManager.FindFeatures(features);
-            foreach (WindowsFeature psObject in psFeatures)
+            List<WindowsFeature> foundFeatures = TORLADORFeatureManager.FindFeatures(features);
+            foreach (WindowsFeature feature in foundFeatures)
             {
-                TheLog.WriteLine(LogType.Detail, "{0}", psObject.ToString());
+                TheLog.WriteLine(LogType.Detail, "{0}", feature.ToString());
             }
         }
 
