@@ -105,13 +105,13 @@ namespace Garranix.Tools
                 bool bRestart;
                 // bRestart is set by the install call even when it fails, so both values are read
                 // together when choosing the exit code.
-                bool b = InstallWindowsFeatures(_features, out bRestart);
-                if (b && !bRestart)
+                bool bSuccess = InstallWindowsFeatures(_features, out bRestart);
+                if (bSuccess && !bRestart)
                 {
                     // Success with no restart pending.
                     Environment.ExitCode = 0;
                 }
-                else if (!b)
+                else if (!bSuccess)
                 {
                     if (bRestart)
                     {
@@ -182,8 +182,8 @@ namespace Garranix.Tools
         {
             TheLog.WriteLine("Installing necessary windows features");
             // The return value and bRestart are separate results; the caller uses both.
-            bool b = TORLADORFeatureManager.InstallFeatures(features, out bRestart);
-            if (b)
+            bool bSuccess = TORLADORFeatureManager.InstallFeatures(features, out bRestart);
+            if (bSuccess)
             {
                 TheLog.WriteLine("Installing features succeeded");
             }
@@ -193,7 +193,7 @@ namespace Garranix.Tools
             }
             TheLog.WriteLine("------------------------------------");
             TheLog.WriteLine();
-            return b;
+            return bSuccess;
         }
     }
 }
