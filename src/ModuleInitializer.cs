@@ -52,8 +52,7 @@ namespace Garranix.Tools
                 stream.Read(assemblyData, 0, assemblyData.Length);
 
                 // The assembly is loaded from a byte array, so it has no file location on disk.
-                Assembly a = Assembly.Load(assemblyData);
-                return a;
+                return Assembly.Load(assemblyData);
             }
         }
   }
